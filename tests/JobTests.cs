@@ -48,9 +48,9 @@ public class JobTests
     [Fact]
     public void PileShowsStockOfTheNearestStoringIndustry()
     {
-        // The pile at x 400 stands exactly 500 m from the mill in game space, 400 m in world space.
-        string[] lines = Run("origin 100 0\nindustry mill 0 0 logs 8 5\nindustry far 0 300 logs 8 8\npile storage|yard|logs -100 0 seg-0 seg-1 seg-2 seg-3 cap-1 cap-2 cap-3\n" +
-            "pile storage|mill|logs 400 0 seg-0 seg-1\npile storage|mill|bark -100 0 seg-0 seg-1\nrun 2\nstock mill logs 5.2\nrun 2\nstock mill logs 5.4\nrun 2\nstock mill logs 0\nrun 2");
+        // The pile at x 500 stands exactly 500 m from the mill in game space, 400 m in world space.
+        string[] lines = Run("origin 100 0\nindustry mill 100 0 logs 8 5\nindustry far 0 300 logs 8 8\npile storage|yard|logs -100 0 seg-0 seg-1 seg-2 seg-3 cap-1 cap-2 cap-3\n" +
+            "pile storage|mill|logs 500 0 seg-0 seg-1\npile storage|mill|bark -100 0 seg-0 seg-1\nrun 2\nstock mill logs 5.2\nrun 2\nstock mill logs 5.4\nrun 2\nstock mill logs 0\nrun 2");
         Assert.Contains("info: LogCraneStorage: pile at (-100.00, 0.00, 0.00) follows 'mill' (logs)", lines);
         Assert.Equal(3, lines.Count(l => l.Contains(" -> ")));
         // 2.5 slices show 2; 2.6 keeps them; 2.7 redraws. Out of reach or with an unknown load, a pile warns once and stays.
