@@ -94,13 +94,13 @@ public class PileRunner : MonoBehaviour
         // strictly closer count.
         float bestD = MaxDistance * MaxDistance;   // squared metres
         // Industry positions are in game space, so the pile's world position is converted first.
-        Vector3 bgs = WorldTransformer.WorldToGame(worldPos);
+        Vector3 gamePos = WorldTransformer.WorldToGame(worldPos);
         foreach (Industry ind in ops.AllIndustries)
         {
             if (ind is null) continue;
             float cap = 0f;
             if (!ind.TryGetStorageCapacity(load, ref cap) || cap <= 0f) continue;
-            float dx = ind.Position.x - bgs.x, dz = ind.Position.z - bgs.z;
+            float dx = ind.Position.x - gamePos.x, dz = ind.Position.z - gamePos.z;
             float d = dx * dx + dz * dz;
             if (d >= bestD) continue;
             bestD = d;
