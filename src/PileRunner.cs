@@ -42,7 +42,7 @@ public class PileRunner : MonoBehaviour
     {
         public Transform Group = null!;
         public string IndustryId = null!, LoadId = null!;
-        public Transform[] Slices = null!, Ends = null!;
+        public Transform[] Slices = null!, Caps = null!;
         /// <summary>
         /// -1 means nothing drawn yet and bypasses the hysteresis check.
         /// </summary>
@@ -77,10 +77,10 @@ public class PileRunner : MonoBehaviour
             }
             if (slices.Count < 2) continue;
             // Entries 0 and Count stay null, so no cap shows when the pile is empty or full.
-            var ends = new Transform[slices.Count + 1];          // caps[i] between slices i-1 and i
-            for (int i = 1; i < slices.Count; i++) ends[i] = tr.Find("cap-" + i);
+            var caps = new Transform[slices.Count + 1];          // caps[i] between slices i-1 and i
+            for (int i = 1; i < slices.Count; i++) caps[i] = tr.Find("cap-" + i);
             _piles.Add(new Pile { Group = tr, IndustryId = bits[1], LoadId = bits[2],
-                                  Slices = slices.ToArray(), Ends = ends });
+                                  Slices = slices.ToArray(), Caps = caps });
             ModEntryPoint.Log?.Info($"LogCraneStorage: {bits[1]} {bits[2]} pile with {slices.Count} slices at {tr.position}");
         }
     }
@@ -141,8 +141,8 @@ public class PileRunner : MonoBehaviour
             // RoundToInt sends halves to the even integer, e.g. 2.5 gives 2.
             int n = Mathf.RoundToInt(target);
             for (int i = 0; i < p.Slices.Length; i++) p.Slices[i].gameObject.SetActive(i < n);
-            for (int i = 0; i < p.Ends.Length; i++)
-                if (p.Ends[i] != null) p.Ends[i].gameObject.SetActive(i == n);
+            for (int i = 0; i < p.Caps.Length; i++)
+                if (p.Caps[i] != null) p.Caps[i].gameObject.SetActive(i == n);
             if (n != p.Shown)
                 ModEntryPoint.Log?.Info($"LogCraneStorage: {p.IndustryId} {p.LoadId} at {fill:P0} of {capacity:N0} -> {n}/{p.Slices.Length} slices");
             p.Shown = n;
